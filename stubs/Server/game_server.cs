@@ -66,7 +66,7 @@ public class game_server
         new machine { code = 104, light_step = 50, name = "Node Delta", flag = 9 },
     };
     static readonly string[] coins = { "BTC", "ETH", "LTC", "XMR" };
-    static readonly string[] status_lines = { "Mining...", "Hashing block", "Share accepted", "Pool connected", "Cooling fans on" };
+    public static readonly string[] status_lines = { "Mining...", "Hashing block", "Share accepted", "Pool connected", "Cooling fans on" };
 
     readonly HttpListener listener = new HttpListener();
     readonly Dictionary<string, wallet> wallets = new Dictionary<string, wallet>();
