@@ -129,9 +129,13 @@ public class Scene
         try
         {
             string[] words = line.Trim().Split(' ', 3);
-            if (words[0] == "wait" && words.Length > 1)
+            float seconds = 0;
+            if (words[0] == "wait")
             {
-                float seconds = float.Parse(words[1], CultureInfo.InvariantCulture);
+                if (words.Length < 2 || !float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out seconds))
+                {
+                    Console.WriteLine("wait takes a number of seconds.");
+                }
                 for (float played = 0; played < seconds; played += frame_time)
                 {
                     frame();
@@ -211,7 +215,7 @@ public class Scene
             }
             catch (Exception)
             {
-                Console.WriteLine(method_name + " takes a " + method.GetParameters()[0].ParameterType.Name + ", not \"" + argument + "\".");
+                Console.WriteLine(method_name + " takes an argument of type " + method.GetParameters()[0].ParameterType.Name + ", not \"" + argument + "\".");
                 return;
             }
         }

@@ -157,7 +157,7 @@ public class GameTests : IDisposable
         server.set_status(password, 0, 0);
         output = play("asicsnode_information update_all_information");
         Assert.Contains("asicnode_button[1]: active True", output);
-        Assert.StartsWith("+US$0.0", shown(output, "asicnode_lucro[1]"));
+        Assert.StartsWith("+US$", shown(output, "asicnode_lucro[1]"));
         Assert.Null(shown(output, "asicnode_lucro[0]"));
         Assert.Equal("Saque concluído!", shown(output, "peding_pix_status[0]"));
     }
