@@ -22,7 +22,7 @@ public class Scene
     static readonly Dictionary<string, string> shared_fields = new Dictionary<string, string>
     {
         { "table_load", "loading" }, { "load_raw_image", "loading" }, { "loadraw", "loading" },
-        { "table_information", "information" }, { "loadrawinfo", "information" },
+        { "table_information", "information" }, { "loadrawinfo", "information" }, { "sub_load_raw_image", "information" },
         { "text_information", "information_text" }, { "loadrawtext", "information_text" },
         { "table_log_logcreate", "login" }, { "table_crypto_mining", "main" },
     };

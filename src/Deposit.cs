@@ -13,6 +13,7 @@ public class Deposit : MonoBehaviour
     TextEditor textEditor = new TextEditor();
     [SerializeField] GameObject load_raw_image;
     [SerializeField] GameObject sub_load_raw_image;
+    [SerializeField] Text text_information;
     [SerializeField] RawImage qrImage;
     [SerializeField] private TextMeshProUGUI pixCodeText;
     [SerializeField] private Text cash_convert;
@@ -94,7 +95,18 @@ public class Deposit : MonoBehaviour
 
 
                 }
+                else
+                {
+                    load_raw_image.active = true;
+                    sub_load_raw_image.active = true;
+                    text_information.text = "The server did not return a Pix code. Please try again later.";
+                }
 
+            }
+            else
+            {
+                sub_load_raw_image.active = true;
+                text_information.text = "An unexpected error occurred when trying to connect to the server. Please try again later.";
             }
         }
     }

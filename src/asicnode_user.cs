@@ -40,8 +40,8 @@ public class asicnode_user : MonoBehaviour
         string[] carteirasplit = asicsnode_information.code_mining[num_array].Split('x');
         // Option 1 is the collect request.
         StartCoroutine(receiver_value_IEnumerator(1, carteirasplit[1], Session.password_static));
-        // Shows the loading panel with the info box hidden; only a successful reply hides it
-        // again.
+        // Shows the loading panel with the info box hidden; a successful reply hides it again, a
+        // failed one shows the error in the info box.
         loadraw.active = true;
         loadrawinfo.active = false;
         loadrawtext.text = "";
@@ -57,6 +57,8 @@ public class asicnode_user : MonoBehaviour
             yield return www.SendWebRequest();
             if (www.isNetworkError || www.isHttpError)
             {
+                loadrawinfo.active = true;
+                loadrawtext.text = "An unexpected error occurred when trying to connect to the server. Please try again later.";
             }
             else
             {
@@ -114,7 +116,7 @@ public class asicnode_user : MonoBehaviour
         loadraw.active = true;
         loadrawinfo.active = true;
         // The message uses the typed text as it stands and appears before the request is sent; the
-        // server reply is added below it on success.
+        // server reply is added below it on success, and an error replaces it on failure.
         loadrawtext.text = "US$"+string_invester_usd[num_array]+" was debited from your wallet.";
         string[] carteirasplit = asicsnode_information.code_mining[num_array].Split('x');
         // The level is taken after the first 'x', like the code, so both entries need one.
@@ -135,6 +137,7 @@ public class asicnode_user : MonoBehaviour
             yield return www.SendWebRequest();
             if (www.isNetworkError || www.isHttpError)
             {
+                loadrawtext.text = "An unexpected error occurred when trying to connect to the server. Please try again later.";
             }
             else
             {

@@ -10,9 +10,9 @@ using UnityEngine.UI;
 public class asicnodeoff : MonoBehaviour
 {
     /// <summary>
-    /// Keeps this default text until the first price reply replaces it.
+    /// Keeps this default rate of 0 until the first price reply replaces it.
     /// </summary>
-    public static string real_convert = "0.0f";
+    public static string real_convert = "0.0";
     private float cronometer;
     [SerializeField]
     private Text[] crypto_text = new Text[4];
@@ -52,16 +52,16 @@ public class asicnodeoff : MonoBehaviour
                     crypto_text[i_convert].text = convertt[1];
                     // Equal to or above the last poll shows green, below shows red; crypto_float
                     // starts at 0, so the first poll shows green for any nonnegative price.
-                    if (crypto_float[i_convert] <= float.Parse(convertt[0]))
+                    if (crypto_float[i_convert] <= float.Parse(convertt[0], System.Globalization.CultureInfo.InvariantCulture))
                     {
                         crypto_text[i_convert].color = new Color32(150, 250, 130, 255);
                     }
-                    else if (crypto_float[i_convert] > float.Parse(convertt[0]))
+                    else if (crypto_float[i_convert] > float.Parse(convertt[0], System.Globalization.CultureInfo.InvariantCulture))
                     {
                         crypto_text[i_convert].color = new Color32(250, 150, 130, 255);
                     }
                     // Stored after the comparison so the next poll compares against this one.
-                    crypto_float[i_convert] = float.Parse(convertt[0]);
+                    crypto_float[i_convert] = float.Parse(convertt[0], System.Globalization.CultureInfo.InvariantCulture);
                 }
 
                 real_convert = convert[4];

@@ -88,11 +88,11 @@ public class asicsnode_information : MonoBehaviour
 
                     if (intensit_farolet_bool)
                     {
-                        intensit_farolet[i_m] += byte.Parse(farolet_lvl_user[1]);
+                        intensit_farolet[i_m] = (byte)Math.Min(intensit_farolet[i_m] + byte.Parse(farolet_lvl_user[1]), 255);
                     }
                     else if (intensit_farolet_bool == false)
                     {
-                        intensit_farolet[i_m] -= byte.Parse(farolet_lvl_user[1]);
+                        intensit_farolet[i_m] = (byte)Math.Max(intensit_farolet[i_m] - byte.Parse(farolet_lvl_user[1]), 0);
                     }
                         
 
@@ -276,15 +276,14 @@ public class asicsnode_information : MonoBehaviour
     }
 
     /// <summary>
-    /// Options 1, 2 and 3 ask the same endpoint for balance, machine list and profits. Replies can
-    /// arrive in any order; option 3 matches against code_mining, which option 2 fills.
+    /// Options 1, 2 and 3 ask the same endpoint for balance, machine list and profits. Option 3
+    /// matches against code_mining, which option 2 fills, so it is asked once option 2 has answered.
     /// </summary>
     void Start()
     {
         
         StartCoroutine(asicnode_information_IEnumerator(1, Session.password_static));
         StartCoroutine(asicnode_information2_IEnumerator(2, Session.password_static));
-        StartCoroutine(asicnode_information3_IEnumerator(3, Session.password_static));
 
     }
 
@@ -353,10 +352,14 @@ public class asicsnode_information : MonoBehaviour
         using (UnityWebRequest www = UnityWebRequest.Post("https://wallet-api.example/api/adicnodestatus.php", form))
         {
             yield return www.SendWebRequest();
+            // Its reply is read in a later frame, after this one has filled code_mining.
+            StartCoroutine(asicnode_information3_IEnumerator(3, password_coroutine));
 
             if (!www.isNetworkError && !www.isHttpError)
             {
                 string result = www.downloadHandler.text;
+                // Slots missing from this reply are emptied.
+                Array.Clear(code_mining, 0, code_mining.Length);
                 // Records are split by '度' and fields by '寬'. Record n fills slot n, so the UI
                 // arrays need at least as many slots as records.
                 array_asicnode_information_global = result.Split('度');
@@ -459,6 +462,11 @@ public class asicsnode_information : MonoBehaviour
 
 
                 }
+            }
+            else if (update_button)
+            {
+                load_raw_image.active = false;
+                update_button = false;
             }
         }
     }

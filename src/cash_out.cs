@@ -14,11 +14,12 @@ public class cash_out : MonoBehaviour
     [SerializeField] private Text convert_real_time;
     [SerializeField] GameObject load_raw_image;
     [SerializeField] GameObject sub_load_raw_image;
+    [SerializeField] Text text_information;
 
 
 
-    string string_key_pix_final;
-    string string_insert_value_final;
+    string string_key_pix_final = "";
+    string string_insert_value_final = "";
 
 
     [SerializeField] GameObject button_cancel_peding_píx;
@@ -70,8 +71,7 @@ public class cash_out : MonoBehaviour
 
     public void confirm_create_peding()
     {
-        // Both setters must have run first. The amount needs at least one character and the key at
-        // least six.
+        // The amount needs at least one character and the key at least six.
         if (string_insert_value_final.Length > 0 && string_key_pix_final.Length > 5)
         {
             StartCoroutine(create_cash_out_peding_pix_IEnumerator());
@@ -110,6 +110,11 @@ public class cash_out : MonoBehaviour
 
                 update_information_peding_pix();
             }
+            else
+            {
+                sub_load_raw_image.active = true;
+                text_information.text = "An unexpected error occurred when trying to connect to the server. Please try again later.";
+            }
         }
     }
 
@@ -142,6 +147,11 @@ public class cash_out : MonoBehaviour
                 string result = www.downloadHandler.text;
 
                 update_information_peding_pix();
+            }
+            else
+            {
+                sub_load_raw_image.active = true;
+                text_information.text = "An unexpected error occurred when trying to connect to the server. Please try again later.";
             }
         }
     }
@@ -235,6 +245,11 @@ public class cash_out : MonoBehaviour
 
 
                 }
+            }
+            else
+            {
+                sub_load_raw_image.active = true;
+                text_information.text = "An unexpected error occurred when trying to connect to the server. Please try again later.";
             }
         }
     }

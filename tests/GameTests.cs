@@ -12,6 +12,7 @@ public class GameTests : IDisposable
 {
     const string password = "1234567890";
     const string password_error = "This password has some kind of error.";
+    const string connection_error = "An unexpected error occurred when trying to connect to the server. Please try again later.";
     const string green = "RGBA(150, 250, 130, 255)";
     const string red = "RGBA(250, 150, 130, 255)";
 
@@ -45,6 +46,12 @@ public class GameTests : IDisposable
     string create_wallet(string typed)
     {
         return play("log_createlog void_password_wallet_original " + typed + "\nlog_createlog void_password_wallet_paralel " + typed + "\nlog_createlog confirm_enter_create_log");
+    }
+
+    // Points the requests at a port where no server listens.
+    static void offline()
+    {
+        Environment.SetEnvironmentVariable("WEB_BASE_URL", "http://127.0.0.1:" + game_server.free_port());
     }
 
     // The last text that the output shows for an object, or null.
@@ -113,7 +120,7 @@ public class GameTests : IDisposable
         Assert.Contains("This password does not represent any registered wallet. Try another password or register a wallet.", output);
         Assert.DoesNotContain("main: active True", output);
 
-        Environment.SetEnvironmentVariable("WEB_BASE_URL", "http://127.0.0.1:" + game_server.free_port());
+        offline();
         scene = new Scene();
         output = play("log_createlog write_password " + password + "\nlog_createlog confirm_enter_log");
         Assert.Contains("An unexpected error occurred when trying to connect to the server.", output);
@@ -175,6 +182,9 @@ public class GameTests : IDisposable
         Assert.Contains("US$50 was debited from your wallet.\nInsufficient balance", output);
         Assert.Null(shown(output, "usd_wallet"));
         Assert.Null(shown(output, "usd_mining[2]"));
+
+        offline();
+        Assert.Equal(connection_error, shown(play("asicnode_user invester_value 0"), "information_text"));
     }
 
     [Fact]
@@ -185,6 +195,11 @@ public class GameTests : IDisposable
         string output = play("asicnode_user receiver_value 0");
         Assert.Contains("asicnode_button[0]: active False", output);
         Assert.True(decimal.Parse(shown(output, "usd_wallet"), CultureInfo.InvariantCulture) > 10.95m);
+
+        offline();
+        output = play("asicnode_user receiver_value 0");
+        Assert.Contains("information: active True", output);
+        Assert.Equal(connection_error, shown(output, "information_text"));
     }
 
     [Fact]
@@ -204,6 +219,14 @@ public class GameTests : IDisposable
 
         GUIUtility.systemCopyBuffer = "something else";
         Assert.Equal(pix_code, shown(play("\nDeposit copy_code"), "clipboard"));
+
+        // Opened before the first price reply, with no wallet, then with no server.
+        scene = new Scene();
+        output = play("deposit SetActive True");
+        Assert.DoesNotContain("FormatException", output);
+        Assert.Equal("The server did not return a Pix code. Please try again later.", shown(output, "information_text"));
+        offline();
+        Assert.Equal(connection_error, shown(play("Deposit update_qr_code"), "information_text"));
     }
 
     [Fact]
@@ -231,6 +254,11 @@ public class GameTests : IDisposable
         Assert.Equal("Chave pix com falhas.", shown(output, "peding_pix_status[1]"));
         Assert.Equal("Chave pix não encontrada.", shown(output, "peding_pix_status[2]"));
         Assert.Contains("button_cancel_peding_píx: active False", output);
+
+        offline();
+        Assert.Equal(connection_error, shown(play("cash_out confirm_create_peding"), "information_text"));
+        scene = new Scene();
+        Assert.Equal(connection_error, shown(play("withdraw SetActive True"), "information_text"));
     }
 
     [Fact]
