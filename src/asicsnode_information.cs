@@ -352,7 +352,7 @@ public class asicsnode_information : MonoBehaviour
         using (UnityWebRequest www = UnityWebRequest.Post("https://wallet-api.example/api/adicnodestatus.php", form))
         {
             yield return www.SendWebRequest();
-            // Its reply is read in a later frame, after this one has filled code_mining.
+            // Option 3's reply is read in a later frame, after this one has filled code_mining.
             StartCoroutine(asicnode_information3_IEnumerator(3, password_coroutine));
 
             if (!www.isNetworkError && !www.isHttpError)
