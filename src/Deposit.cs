@@ -32,13 +32,13 @@ public class Deposit : MonoBehaviour
     {
         real_brl = int.Parse(string_cash);
         // Example: R$10 at a rate of 5 shows "R$10.00=>U$D2.00".
-        dolar_usd = real_brl / float.Parse(asicnodeoff.real_convert, System.Globalization.CultureInfo.InvariantCulture);
+        dolar_usd = real_brl / float.Parse(asicnodeoff.real_convert, CultureInfo.InvariantCulture);
         cash_convert.text = "R$" + real_brl.ToString("F2") + "=>U$D" + dolar_usd.ToString("F2");
     }
 
     void FixedUpdate() {
         // Recomputed every physics step so a changed rate shows without new input.
-        dolar_usd = real_brl / float.Parse(asicnodeoff.real_convert, System.Globalization.CultureInfo.InvariantCulture);
+        dolar_usd = real_brl / float.Parse(asicnodeoff.real_convert, CultureInfo.InvariantCulture);
         cash_convert.text = "R$" + real_brl.ToString("F2") + "=>U$D" + dolar_usd.ToString("F2");
     }
 

@@ -62,7 +62,6 @@ public class asicnode_user : MonoBehaviour
             }
             else
             {
-                string loginsql = www.downloadHandler.text;
                 loadraw.active = false;
                 // Both flags are raised only after a successful reply.
                 asicsnode_information.att_all = true;

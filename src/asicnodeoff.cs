@@ -33,7 +33,7 @@ public class asicnodeoff : MonoBehaviour
     private IEnumerator status_crypto_IEnumerator()
     {
         WWWForm form = new WWWForm();
-        form.AddField("option", (int)1);
+        form.AddField("option", 1);
         using (UnityWebRequest www = UnityWebRequest.Post("https://api.example/CryptoMiningCompaniesPasta/asicnodefucoff.php", form))
         {
             yield return www.SendWebRequest();
@@ -77,7 +77,7 @@ public class asicnodeoff : MonoBehaviour
     private IEnumerator asicnode_IEnumerator()
     {
         WWWForm form = new WWWForm();
-        form.AddField("option", (int)2);
+        form.AddField("option", 2);
         using (UnityWebRequest www = UnityWebRequest.Post("https://api.example/CryptoMiningCompaniesPasta/asicnodefucoff.php", form))
         {
             yield return www.SendWebRequest();

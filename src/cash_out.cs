@@ -62,7 +62,7 @@ public class cash_out : MonoBehaviour
 
         // Both values use '.' as decimal separator; non-numeric input throws. Example: 10 × 5.25
         // gives "U$D10=>R$52.50".
-        float conversion = float.Parse(insert_value_string, System.Globalization.CultureInfo.InvariantCulture)* float.Parse(asicnodeoff.real_convert, System.Globalization.CultureInfo.InvariantCulture);
+        float conversion = float.Parse(insert_value_string, CultureInfo.InvariantCulture)* float.Parse(asicnodeoff.real_convert, CultureInfo.InvariantCulture);
 
 
         convert_real_time.text = "U$D" + insert_value_string + "=>R$" + conversion.ToString("F2");
@@ -105,9 +105,6 @@ public class cash_out : MonoBehaviour
 
             if (!www.isNetworkError && !www.isHttpError)
             {
-
-                string result = www.downloadHandler.text;
-
                 update_information_peding_pix();
             }
             else
@@ -144,8 +141,6 @@ public class cash_out : MonoBehaviour
 
             if (!www.isNetworkError && !www.isHttpError)
             {
-                string result = www.downloadHandler.text;
-
                 update_information_peding_pix();
             }
             else
