@@ -46,7 +46,7 @@ public class asicnodeoff : MonoBehaviour
                 // The reply needs at least five '度' parts: four "price寬label" entries, then the
                 // value kept in real_convert.
                 string[] convert = loginsql.Split('度');
-                for (int i_convert = 0; i_convert < 4; i_convert++)
+                for (int i_convert = 0; i_convert < crypto_float.Length; i_convert++)
                 {
                     string[] convertt = convert[i_convert].Split('寬');
                     crypto_text[i_convert].text = convertt[1];

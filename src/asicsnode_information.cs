@@ -417,7 +417,7 @@ public class asicsnode_information : MonoBehaviour
 
                 // Clears all ten slots first so slots with no matching record end up empty with
                 // the button hidden.
-                for (int l_US = 0; l_US < 10; l_US++)
+                for (int l_US = 0; l_US < code_mining.Length; l_US++)
                 {
                     asicnode_lucro[l_US].text = "";
                     asicnode_button[l_US].active = false;
