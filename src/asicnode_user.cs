@@ -140,9 +140,9 @@ public class asicnode_user : MonoBehaviour
             }
             else
             {
-                string loginsql = www.downloadHandler.text;
+                string result = www.downloadHandler.text;
                 asicsnode_information.att_all = true;
-                loadrawtext.text +="\n"+ loginsql;
+                loadrawtext.text +="\n"+ result;
             }
         }
     }

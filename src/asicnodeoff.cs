@@ -42,29 +42,29 @@ public class asicnodeoff : MonoBehaviour
             }
             else
             {
-                string loginsql = www.downloadHandler.text;
+                string result = www.downloadHandler.text;
                 // The reply needs at least five '度' parts: four "price寬label" entries, then the
                 // value kept in real_convert.
-                string[] convert = loginsql.Split('度');
+                string[] convert_global = result.Split('度');
                 for (int i_convert = 0; i_convert < crypto_float.Length; i_convert++)
                 {
-                    string[] convertt = convert[i_convert].Split('寬');
-                    crypto_text[i_convert].text = convertt[1];
+                    string[] convert_local = convert_global[i_convert].Split('寬');
+                    crypto_text[i_convert].text = convert_local[1];
                     // Equal to or above the last poll shows green, below shows red; crypto_float
                     // starts at 0, so the first poll shows green for any nonnegative price.
-                    if (crypto_float[i_convert] <= float.Parse(convertt[0], System.Globalization.CultureInfo.InvariantCulture))
+                    if (crypto_float[i_convert] <= float.Parse(convert_local[0], System.Globalization.CultureInfo.InvariantCulture))
                     {
                         crypto_text[i_convert].color = new Color32(150, 250, 130, 255);
                     }
-                    else if (crypto_float[i_convert] > float.Parse(convertt[0], System.Globalization.CultureInfo.InvariantCulture))
+                    else if (crypto_float[i_convert] > float.Parse(convert_local[0], System.Globalization.CultureInfo.InvariantCulture))
                     {
                         crypto_text[i_convert].color = new Color32(250, 150, 130, 255);
                     }
                     // Stored after the comparison so the next poll compares against this one.
-                    crypto_float[i_convert] = float.Parse(convertt[0], System.Globalization.CultureInfo.InvariantCulture);
+                    crypto_float[i_convert] = float.Parse(convert_local[0], System.Globalization.CultureInfo.InvariantCulture);
                 }
 
-                real_convert = convert[4];
+                real_convert = convert_global[4];
 
             }
         }
