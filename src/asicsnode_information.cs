@@ -52,16 +52,16 @@ public class asicsnode_information : MonoBehaviour
     /// Setting this reloads only the balance (option 1); cash_out raises it after creating or
     /// cancelling a withdrawal.
     /// </summary>
-    public static bool att_all2;
+    public static bool att_balance;
 
     void Update()
     {
         
 
-        if (att_all2)
+        if (att_balance)
         {
-            StartCoroutine(asicnode_information_IEnumerator(1, Session.password_static));
-            att_all2 = false;
+            StartCoroutine(wallet_information_IEnumerator(1, Session.password_static));
+            att_balance = false;
         }
             
         
@@ -282,8 +282,8 @@ public class asicsnode_information : MonoBehaviour
     void Start()
     {
         
-        StartCoroutine(asicnode_information_IEnumerator(1, Session.password_static));
-        StartCoroutine(asicnode_information2_IEnumerator(2, Session.password_static));
+        StartCoroutine(wallet_information_IEnumerator(1, Session.password_static));
+        StartCoroutine(asicnode_list_IEnumerator(2, Session.password_static));
 
     }
 
@@ -302,11 +302,11 @@ public class asicsnode_information : MonoBehaviour
         update_button = true;
         update_on = true;
     }
-    private string[] c_u_array;
+    private string[] code_usd_array;
     [SerializeField] private Text code_wallet;
     [SerializeField] private Text usd_wallet;
 
-    IEnumerator asicnode_information_IEnumerator(byte opcao, string password_coroutine)
+    IEnumerator wallet_information_IEnumerator(byte opcao, string password_coroutine)
     {
         // Código relacionado à criação do WWWForm e do UnityWebRequest.
 
@@ -326,10 +326,10 @@ public class asicsnode_information : MonoBehaviour
                 // read; field 0 is not used.
                 if (result.Length > 1)
                 {
-                    c_u_array = result.Split('寬');
+                    code_usd_array = result.Split('寬');
 
-                    code_wallet.text = c_u_array[1];
-                    usd_wallet.text = c_u_array[2];
+                    code_wallet.text = code_usd_array[1];
+                    usd_wallet.text = code_usd_array[2];
                 }
             }
         }
@@ -341,7 +341,7 @@ public class asicsnode_information : MonoBehaviour
     [SerializeField] private Texture2D[] texture_2d_flag;
     [SerializeField] private RawImage[] rawimage_flag;
 
-    IEnumerator asicnode_information2_IEnumerator(byte opcao, string password_coroutine)
+    IEnumerator asicnode_list_IEnumerator(byte opcao, string password_coroutine)
     {
         // Código relacionado à criação do WWWForm e do UnityWebRequest.
 
@@ -353,7 +353,7 @@ public class asicsnode_information : MonoBehaviour
         {
             yield return www.SendWebRequest();
             // Option 3's reply is read in a later frame, after this one has filled code_mining.
-            StartCoroutine(asicnode_information3_IEnumerator(3, password_coroutine));
+            StartCoroutine(asicnode_lucro_IEnumerator(3, password_coroutine));
 
             if (!www.isNetworkError && !www.isHttpError)
             {
@@ -390,7 +390,7 @@ public class asicsnode_information : MonoBehaviour
     private string[] array_asicnode_lucro;
     private string[] code_mining_user;
 
-    IEnumerator asicnode_information3_IEnumerator(byte opcao, string password_coroutine)
+    IEnumerator asicnode_lucro_IEnumerator(byte opcao, string password_coroutine)
     {
         // Código relacionado à criação do WWWForm e do UnityWebRequest.
 

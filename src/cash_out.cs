@@ -79,7 +79,7 @@ public class cash_out : MonoBehaviour
             sub_load_raw_image.active = false;
 
             // Refreshes the balance shown by asicsnode_information.
-            asicsnode_information.att_all2 = true;
+            asicsnode_information.att_balance = true;
         }
 
 
@@ -121,7 +121,7 @@ public class cash_out : MonoBehaviour
         StartCoroutine(cancel_cash_out_peding_pix_IEnumerator());
         load_raw_image.active = true;
         sub_load_raw_image.active = false;
-        asicsnode_information.att_all2 = true;
+        asicsnode_information.att_balance = true;
     }
 
     /// <summary>
