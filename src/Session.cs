@@ -1,7 +1,7 @@
 public class Session : UnityEngine.MonoBehaviour
 {
     /// <summary>
-    /// Sent with every request by all scripts shown here.
+    /// The wallet password, set at login or creation and sent with every wallet request.
     /// </summary>
     public static string password_static;
 
